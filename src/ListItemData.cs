@@ -1,0 +1,36 @@
+using System;
+
+namespace FaxSendUtility
+{
+	public class ListItemData
+	{
+		public String Item;
+		public Object ItemData;
+
+		public ListItemData(String _item, Object _data)
+		{
+			Item = _item;
+			ItemData = _data;
+		}
+		 public override String ToString()
+		{
+			return Item;
+		}
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
+        }
+        public override bool Equals(object obj)
+        {
+            if (obj == this)
+                return true;
+            ListItemData ldata = obj as ListItemData;
+            if (ldata != null)
+                return ItemData == ldata.ItemData;
+            String ldata2 = obj as string;
+            if (ldata2 != null)
+                return ((String)ItemData) == ldata2;
+            return false;
+        }
+	}
+}

@@ -1,0 +1,42 @@
+using System;
+using System.Windows.Forms;
+
+namespace FaxSendUtility
+{
+    static class Program
+    {
+        public static Config cfg = new Config();
+        public static FaxDocument faxDoc = null;
+
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main(string[] args)
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+
+            Babel babel = Babel.get(cfg.Language);
+
+            ProgressForm pf = new ProgressForm();
+            PrintJobReader pjr = new PrintJobReader();
+            pjr.pf = pf;
+            pjr.StartJobRead();
+            if (!pjr.WaitSafetyTimeoutConn(10 * 4))
+            {
+                pjr.BreakJobRead();
+                MessageBox.Show("Document error (timeout)");
+                faxDoc = null;
+            }
+            else
+            {
+                if (!pf.IsDisposed)
+                    pf.ShowDialog();
+                pjr.WaitJobRead();
+                faxDoc = pjr.fax;
+            }
+            Application.Run(new SendFax());
+        }
+    }
+}
