@@ -21,7 +21,7 @@ namespace FaxSendUtility
     {
         protected string username;
         protected string password;
-        protected string url = "https://daemon.indapass.hu/";
+        protected string url = Properties.Settings.Default.IndapassUrl;
         public string token;
         public string psid;
         public string LastError = "";

@@ -53,7 +53,7 @@ namespace FaxSendUtility
     {
         //API URLS:
 
-        protected string url = "fax-api.example/";
+        protected string url = Properties.Settings.Default.FaxApiUrl;
 
         protected string username;
         protected string password;

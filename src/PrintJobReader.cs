@@ -33,7 +33,8 @@ namespace FaxSendUtility
             var ps = new PipeSecurity();
             ps.SetAccessRule(new PipeAccessRule(sid, PipeAccessRights.ReadWrite, AccessControlType.Allow));
             String path = String.Format("\\\\.\\DravarelSendPipe{0}", PipeID);
-            fdPipe = new NamedPipeServerStream(path, PipeDirection.InOut, -1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 1024, 1024, ps, HandleInheritability.None);
+            fdPipe = new NamedPipeServerStream(path, PipeDirection.InOut, -1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 1024, 1024,
+                Environment.OSVersion.Platform == PlatformID.Win32NT ? ps : null, HandleInheritability.None);
         }
         static unsafe void ReaderThread(Object param)
         {

@@ -69,6 +69,16 @@ namespace FaxSendUtility.Properties {
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
+        internal static System.Drawing.Bitmap faxemail_logo {
+            get {
+                object obj = ResourceManager.GetObject("faxemail_logo", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
         internal static System.Drawing.Bitmap obriren_logo {
             get {
                 object obj = ResourceManager.GetObject("obriren_logo", resourceCulture);

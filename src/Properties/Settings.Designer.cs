@@ -12,5 +12,23 @@ namespace FaxSendUtility.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("fax-api.example/")]
+        public string FaxApiUrl {
+            get {
+                return ((string)(this["FaxApiUrl"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://daemon.indapass.hu/")]
+        public string IndapassUrl {
+            get {
+                return ((string)(this["IndapassUrl"]));
+            }
+        }
     }
 }
