@@ -5,6 +5,8 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Drawing.Imaging;
 using System.Drawing;
+using System.Collections.Generic;
+using BitMiracle.LibTiff.Classic;
 
 
 namespace FaxSendUtility
@@ -17,6 +19,11 @@ namespace FaxSendUtility
         ImageCodecInfo encoderInfo;
         EncoderParameters encoderParameters1;
         EncoderParameters encoderParameters2;
+
+        // Mono's GDI+ (libgdiplus) has no SaveAdd, so under Mono the pages are kept here and
+        // FlushPages writes them all at once with LibTiff.NET.
+        static readonly bool onMono = Type.GetType("Mono.Runtime") != null;
+        List<Bitmap> keptPages = new List<Bitmap>();
 
 
 
@@ -56,7 +63,9 @@ namespace FaxSendUtility
         {
             try
             {
-                if (pageCount == 0)
+                if (onMono)
+                    keptPages.Add(new Bitmap(page));
+                else if (pageCount == 0)
                 {
                     
                         // Param[0] is reused and switched to FrameDimensionPage for later pages,
@@ -96,6 +105,11 @@ namespace FaxSendUtility
         /// </summary>
         public void FlushPages()
         {
+            if (onMono)
+            {
+                WriteKeptPages();
+                return;
+            }
             encoderParameters2 = new EncoderParameters(2);
             encoderParameters2.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.SaveFlag, (long)EncoderValue.Flush);
             encoderParameters2.Param[1] = new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, (long)EncoderValue.CompressionLZW);
@@ -103,6 +117,58 @@ namespace FaxSendUtility
             // With no pages, tiff was never created.
             if (pageCount > 0)
                 tiff.SaveAdd(encoderParameters2);
+        }
+
+        /// <summary>
+        /// Writes the kept pages into payload as one LZW-compressed, 8-bit RGB TIFF, one directory
+        /// a page.
+        /// </summary>
+        void WriteKeptPages()
+        {
+            // Closing the Tiff closes its stream, so it writes into a stream of its own.
+            MemoryStream tiffStream = new MemoryStream();
+            using (Tiff output = Tiff.ClientOpen("fax.tif", "w", tiffStream, new TiffStream()))
+            {
+                for (int p = 0; p < keptPages.Count; p++)
+                {
+                    Bitmap page = keptPages[p];
+                    output.SetField(TiffTag.IMAGEWIDTH, page.Width);
+                    output.SetField(TiffTag.IMAGELENGTH, page.Height);
+                    output.SetField(TiffTag.SAMPLESPERPIXEL, 3);
+                    output.SetField(TiffTag.BITSPERSAMPLE, 8);
+                    output.SetField(TiffTag.PHOTOMETRIC, Photometric.RGB);
+                    output.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
+                    output.SetField(TiffTag.COMPRESSION, Compression.LZW);
+                    output.SetField(TiffTag.ROWSPERSTRIP, page.Height);
+                    output.SetField(TiffTag.SUBFILETYPE, FileType.PAGE);
+                    output.SetField(TiffTag.PAGENUMBER, p, keptPages.Count);
+
+                    BitmapData data = page.LockBits(new Rectangle(0, 0, page.Width, page.Height), ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+                    try
+                    {
+                        byte[] row = new byte[data.Stride];
+                        for (int y = 0; y < page.Height; y++)
+                        {
+                            Marshal.Copy(data.Scan0 + y * data.Stride, row, 0, row.Length);
+                            // The locked row is blue, green, red; the TIFF wants red first.
+                            for (int x = 0; x < page.Width; x++)
+                            {
+                                byte blue = row[3 * x];
+                                row[3 * x] = row[3 * x + 2];
+                                row[3 * x + 2] = blue;
+                            }
+                            output.WriteScanline(row, y);
+                        }
+                    }
+                    finally
+                    {
+                        page.UnlockBits(data);
+                    }
+                    output.WriteDirectory();
+                }
+            }
+            byte[] tiffData = tiffStream.ToArray();
+            payload.Write(tiffData, 0, tiffData.Length);
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace FaxSendUtility
             if (readPgs.InvokeRequired)
             {
                 intDelegate d = new intDelegate(SetMaxVal);
-                this.Invoke(d, max);
+                readPgs.Invoke(d, max);
             }
             else
                 readPgs.Maximum = max;
@@ -40,7 +40,7 @@ namespace FaxSendUtility
             if (readPgs.InvokeRequired)
             {
                 intDelegate d = new intDelegate(SetVal);
-                this.Invoke(d, val);
+                readPgs.Invoke(d, val);
             }
             else
                 readPgs.Value = val;
@@ -55,7 +55,7 @@ namespace FaxSendUtility
             if (readPgs.InvokeRequired)
             {
                 intDelegate d = new intDelegate(IncVal);
-                this.Invoke(d, val);
+                readPgs.Invoke(d, val);
             }
             else
                 readPgs.Value += val;
@@ -67,7 +67,7 @@ namespace FaxSendUtility
             if (commentLbl.InvokeRequired)
             {
                 stringDelegate d = new stringDelegate(SetComment);
-                this.Invoke(d, comm);
+                commentLbl.Invoke(d, comm);
             }
             else
                 commentLbl.Text = comm;

@@ -7,11 +7,11 @@ namespace FaxSendUtility.Tests
 {
     public class ConfigTests
     {
-        static void SaveAndDrop(Action<Config> change)
+        // Hands a new Config, made on a thread of its own so that no stack slot keeps it alive, to
+        // use; the Config then saves in its finalizer, as it does when the program exits.
+        static void WithConfig(Action<Config> use)
         {
-            // Made on a thread of its own, so no stack slot keeps it alive; Config saves in its
-            // finalizer, as it does when the program exits.
-            var thread = new Thread(() => change(new Config()));
+            var thread = new Thread(() => use(new Config()));
             thread.Start();
             thread.Join();
             GC.Collect();
@@ -21,7 +21,7 @@ namespace FaxSendUtility.Tests
         [Fact]
         public void SettingsSurviveSaveAndPasswordIsKeptOnlyWhenRemembered()
         {
-            SaveAndDrop(c =>
+            WithConfig(c =>
             {
                 c.Username = "anna";
                 c.Password = Config.ConvertToSecureString("secret");
@@ -30,18 +30,30 @@ namespace FaxSendUtility.Tests
                 c.DefaultFaxbox = "3612345678";
                 c.Language = "en";
             });
-            var cfg = new Config();
-            Assert.Equal("anna", cfg.Username);
-            Assert.Equal("secret", Config.ConvertToUnsecureString(cfg.Password));
-            Assert.False(cfg.SecureConnection);
-            Assert.Equal("3612345678", cfg.DefaultFaxbox);
-            Assert.Equal("en", cfg.Language);
+            string username = null, password = null, faxbox = null, language = null;
+            bool secure = true;
+            WithConfig(c =>
+            {
+                username = c.Username;
+                password = Config.ConvertToUnsecureString(c.Password);
+                secure = c.SecureConnection;
+                faxbox = c.DefaultFaxbox;
+                language = c.Language;
+            });
+            Assert.Equal("anna", username);
+            Assert.Equal("secret", password);
+            Assert.False(secure);
+            Assert.Equal("3612345678", faxbox);
+            Assert.Equal("en", language);
 
-            SaveAndDrop(c => c.SavePassword = false);
-            cfg = new Config();
-            Assert.Equal("anna", cfg.Username);
-            Assert.Equal("", Config.ConvertToUnsecureString(cfg.Password));
-            GC.KeepAlive(cfg);
+            WithConfig(c => c.SavePassword = false);
+            WithConfig(c =>
+            {
+                username = c.Username;
+                password = Config.ConvertToUnsecureString(c.Password);
+            });
+            Assert.Equal("anna", username);
+            Assert.Equal("", password);
         }
 
         [Fact]
