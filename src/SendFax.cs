@@ -103,6 +103,10 @@ namespace FaxSendUtility
 
         private void exitBtn_Click(object sender, EventArgs e)
         {
+            // Ends the session before exit: under Mono the finalizer's logout request at shutdown
+            // never returns, and the program would not end.
+            if (faxApi.IsOnline())
+                faxApi.logout();
             Application.Exit();
         }
 
@@ -257,6 +261,9 @@ namespace FaxSendUtility
             {
                 ShowMessage(String.Format(Babel.Msg("val_sending_failed"), Environment.NewLine, faxApi.LastError), -1);
                 this.sendBtn.Enabled = true;
+                this.faxboxesCmb.Enabled = true;
+                this.faxNumberTxt.Enabled = true;
+                this.settingsBtn.Enabled = true;
                 return;
             }
 
@@ -271,6 +278,9 @@ namespace FaxSendUtility
             {
                 ShowMessage(String.Format(Babel.Msg("upload_failed"), Environment.NewLine, faxApi.LastError), -1);
                 this.sendBtn.Enabled = true;
+                this.faxboxesCmb.Enabled = true;
+                this.faxNumberTxt.Enabled = true;
+                this.settingsBtn.Enabled = true;
                 return;
             }
 

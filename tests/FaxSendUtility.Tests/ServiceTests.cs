@@ -1,0 +1,113 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using FaxSendUtility;
+using Xunit;
+
+namespace FaxSendUtility.Tests
+{
+    // Runs the fax and sign-in stand-in on a free loopback port and points the settings at it.
+    public class FaxServiceFixture : IDisposable
+    {
+        Process service;
+
+        public FaxServiceFixture()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FaxService.exe");
+            service = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port) { UseShellExecute = false });
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    new TcpClient("127.0.0.1", port).Close();
+                    break;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            Properties.Settings.Default["FaxApiUrl"] = "127.0.0.1:" + port + "/";
+            Properties.Settings.Default["IndapassUrl"] = "http://127.0.0.1:" + port + "/";
+        }
+
+        public void Dispose()
+        {
+            service.Kill();
+        }
+    }
+
+    public class ServiceTests : IClassFixture<FaxServiceFixture>
+    {
+        public ServiceTests(FaxServiceFixture service)
+        {
+        }
+
+        [Fact]
+        public void SignInListsFaxboxesAndWrongPasswordGivesReason()
+        {
+            var api = new ObrirenApi("anna", "secret", false, false);
+            Assert.True(api.IsOnline());
+            Assert.Equal(new[] { "3612345678", "3687654321" }, api.Faxboxes);
+            api.logout();
+            Assert.False(api.IsOnline());
+
+            var refused = new ObrirenApi("anna", "wrong", false, false);
+            Assert.False(refused.IsOnline());
+            Assert.Equal("Wrong user name or password", refused.LastError);
+        }
+
+        [Fact]
+        public void SendUploadsTheTiffAndStatusEndsInSentbox()
+        {
+            var api = new ObrirenApi("anna", "secret", false, false);
+            Assert.False(api.validate("3612345678", "12ab", 2));
+            Assert.Equal("Invalid fax number", api.LastError);
+            Assert.True(api.validate("3612345678", "+3619876543", 2));
+
+            var fax = new FaxDocument();
+            fax.AppendPage(new Bitmap(40, 30));
+            fax.AppendPage(new Bitmap(40, 30));
+            fax.FlushPages();
+            string faxId = api.send("3612345678", "+3619876543", fax);
+            Assert.NotNull(faxId);
+            string stored = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "faxes", faxId + ".tif");
+            Assert.Equal(fax.GetStream().ToArray(), File.ReadAllBytes(stored));
+
+            FaxStatus status = api.getFaxStatus(faxId);
+            Assert.Equal("outbox", status.position);
+            Assert.False(status.inProgress);
+            Assert.True(api.getFaxStatus(faxId).inProgress);
+            status = api.getFaxStatus(faxId);
+            Assert.Equal("sentbox", status.position);
+            Assert.Equal(0, status.disposition);
+            Assert.Null(api.getFaxStatus("no-such-fax"));
+            api.logout();
+        }
+
+        [Fact]
+        public void ThirdPartySignInGivesTokenForTheFaxService()
+        {
+            var indapass = new IndapassApi();
+            Assert.True(indapass.authenticate("bela", "titok"));
+            Assert.True(indapass.indaAuth);
+            Assert.NotNull(indapass.psid);
+
+            var api = new ObrirenApi("indapass", indapass.token, true, false);
+            Assert.True(api.IsOnline());
+            Assert.Equal(new[] { "3611112222" }, api.Faxboxes);
+            api.logout();
+            Assert.True(indapass.logout());
+
+            Assert.False(new IndapassApi().authenticate("bela", "wrong"));
+        }
+    }
+}
