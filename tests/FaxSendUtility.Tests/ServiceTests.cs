@@ -47,10 +47,6 @@ namespace FaxSendUtility.Tests
 
     public class ServiceTests : IClassFixture<FaxServiceFixture>
     {
-        public ServiceTests(FaxServiceFixture service)
-        {
-        }
-
         [Fact]
         public void SignInListsFaxboxesAndWrongPasswordGivesReason()
         {
