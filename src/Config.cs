@@ -66,6 +66,11 @@ namespace FaxSendUtility
 
         ~Config()
         {
+            Save();
+        }
+
+        public void Save()
+        {
             if (!this.SavePassword)
             {
                 this.Password = ConvertToSecureString("");

@@ -20,6 +20,8 @@ namespace FaxSendUtility
             Babel babel = Babel.get(cfg.Language);
 
             ProgressForm pf = new ProgressForm();
+            // The handle makes the reader's calls to pf go through Invoke, so they run on this thread.
+            IntPtr pfHandle = pf.Handle;
             PrintJobReader pjr = new PrintJobReader();
             pjr.pf = pf;
             pjr.StartJobRead();
@@ -37,6 +39,10 @@ namespace FaxSendUtility
                 faxDoc = pjr.fax;
             }
             Application.Run(new SendFax());
+            // Mono does not always run the finalizer at exit, and where it does, DPAPI may be gone
+            // by then: the settings are saved here, once.
+            cfg.Save();
+            GC.SuppressFinalize(cfg);
         }
     }
 }

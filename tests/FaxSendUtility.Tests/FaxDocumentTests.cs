@@ -34,6 +34,7 @@ namespace FaxSendUtility.Tests
         static FaxDocument ReadPrintJob(Action<Stream> writeSections)
         {
             var reader = new PrintJobReader { PipeID = Guid.NewGuid().ToString("N"), pf = new ProgressForm() };
+            IntPtr pfHandle = reader.pf.Handle;
             reader.StartJobRead();
             Task client = Task.Run(() =>
             {
