@@ -135,9 +135,16 @@ namespace FaxSendUtility
         {
             RequestState rs = (RequestState)asyncRes.AsyncState;
             WebRequest req = rs.request;
-            rs.response = req.EndGetResponse(asyncRes);
-            Stream data = rs.response.GetResponseStream();
-            rs.responseStream = data;
+            try
+            {
+                rs.response = req.EndGetResponse(asyncRes);
+                Stream data = rs.response.GetResponseStream();
+                rs.responseStream = data;
+            }
+            catch (WebException)
+            {
+                // No response stream: sendRequest then fails and shows conn_err.
+            }
             rs.allDone.Set();
         }
 
@@ -209,8 +216,10 @@ namespace FaxSendUtility
 
                 RequestState rs = new RequestState();
                 rs.request = request;
-                // Put the request into the state object so it can be passed around
-                request.BeginGetResponse(new AsyncCallback(RespCallback), rs);
+                // Put the request into the state object so it can be passed around. Begun on a pool
+                // thread: under Mono, begun on the UI thread, its work may wait for that thread, which
+                // blocks below.
+                ThreadPool.QueueUserWorkItem(state => request.BeginGetResponse(new AsyncCallback(RespCallback), rs));
 
                 // Start the asynchronous operation.
                 // Block the current thread until all operations are complete.
