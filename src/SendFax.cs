@@ -103,10 +103,6 @@ namespace FaxSendUtility
 
         private void exitBtn_Click(object sender, EventArgs e)
         {
-            // Ends the session before exit: under Mono the finalizer's logout request at shutdown
-            // never returns, and the program would not end.
-            if (faxApi.IsOnline())
-                faxApi.logout();
             Application.Exit();
         }
 
@@ -246,6 +242,15 @@ namespace FaxSendUtility
             }
             else
                 return base.ProcessCmdKey(ref msg, keyData);
+        }
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            // Ends the session before exit: under Mono the finalizer's logout request at shutdown
+            // never returns, and the program would not end.
+            if (faxApi.IsOnline())
+                faxApi.logout();
+            base.OnFormClosing(e);
         }
 
         /// <summary>
