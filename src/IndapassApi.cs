@@ -94,18 +94,25 @@ namespace FaxSendUtility
         }
         /// <summary>
         /// Runs on a thread-pool thread. It stores the response and its stream in the shared state
-        /// and then sets allDone, which sendRequest is waiting on.
+        /// and then sets allDone, which sendRequest is waiting on, also when the request failed.
         /// </summary>
         public static void RespCallback(IAsyncResult asyncRes)
         {
             RequestState reqState = (RequestState)asyncRes.AsyncState;
             WebRequest req = reqState.request;
 
-            reqState.response = req.EndGetResponse(asyncRes);
+            try
+            {
+                reqState.response = req.EndGetResponse(asyncRes);
 
-            Stream postResponseStream = reqState.response.GetResponseStream();
+                Stream postResponseStream = reqState.response.GetResponseStream();
 
-            reqState.responseStream = postResponseStream;
+                reqState.responseStream = postResponseStream;
+            }
+            catch (WebException)
+            {
+                // No response stream: sendRequest then fails and shows conn_err.
+            }
 
             reqState.allDone.Set();
         }
@@ -134,15 +141,15 @@ namespace FaxSendUtility
                 using (Stream stream = webRequest.GetRequestStream())
                 {
                     // Pairs are joined as key=value with '&' between them, as in
-                    // "psid=x&params=y". Keys and values are written in ASCII exactly as given.
+                    // "psid=x&params=y". Values are URL-encoded, so the text is ASCII.
                     foreach (string key in values.Keys)
                     {
                         if (firstLine)
                         {
-                            data = Encoding.ASCII.GetBytes(String.Format("{0}={1}", key, values[key]));
+                            data = Encoding.ASCII.GetBytes(String.Format("{0}={1}", key, WebUtility.UrlEncode(values[key])));
                             firstLine = false;
                         } else
-                            data = Encoding.ASCII.GetBytes(String.Format("&{0}={1}", key, values[key]));
+                            data = Encoding.ASCII.GetBytes(String.Format("&{0}={1}", key, WebUtility.UrlEncode(values[key])));
 
                         stream.Write(data, 0, data.Length);
                     }
@@ -232,8 +239,9 @@ namespace FaxSendUtility
 
         /// <summary>
         /// Third step: signs in under the psid with the stored name and password. The user name is
-        /// URL-encoded before it goes into the params text. indaAuth becomes true only when
-        /// messageType is "Success"; a success reply with another messageType still returns true.
+        /// URL-encoded before it goes into the params text, and the password is written as a JSON
+        /// string. indaAuth becomes true only when messageType is "Success"; a success reply with
+        /// another messageType still returns true.
         /// </summary>
         public bool login()
         {
@@ -241,7 +249,7 @@ namespace FaxSendUtility
             {
                 { "psid",  psid },
                 { "params", "{\"authtype\":\"password\",\"partner_id\":\"YOUR_PARTNER_ID\",\"username\":\"" + 
-                            WebUtility.UrlEncode(username) + "\",\"password\":\"" + password + "\"}" },
+                            WebUtility.UrlEncode(username) + "\",\"password\":" + JsonConvert.ToString(password) + "}" },
             };
 
             byte[] respData = sendRequest(values, "api/login");
@@ -250,7 +258,7 @@ namespace FaxSendUtility
 
             JToken resp = GetResponse(Encoding.UTF8.GetString(respData));
 
-            if (resp == null)
+            if (resp == null && errorCode == 0)
                 return (false);
 
             if (errorCode == 204)

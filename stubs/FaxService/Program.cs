@@ -237,7 +237,7 @@ namespace FaxService
             return form;
         }
 
-        // The sign-in API's form: key=value pairs joined by '&', written as they are.
+        // The sign-in API's form: key=value pairs joined by '&', each URL-encoded.
         static Dictionary<string, string> ParseForm(byte[] body)
         {
             var form = new Dictionary<string, string>();
@@ -245,7 +245,7 @@ namespace FaxService
             {
                 int eq = pair.IndexOf('=');
                 if (eq > 0)
-                    form[pair.Substring(0, eq)] = pair.Substring(eq + 1);
+                    form[WebUtility.UrlDecode(pair.Substring(0, eq))] = WebUtility.UrlDecode(pair.Substring(eq + 1));
             }
             return form;
         }

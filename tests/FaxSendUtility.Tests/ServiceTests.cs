@@ -4,7 +4,9 @@ using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using FaxSendUtility;
 using Xunit;
 
@@ -15,12 +17,18 @@ namespace FaxSendUtility.Tests
     {
         Process service;
 
-        public FaxServiceFixture()
+        public static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
+            return port;
+        }
+
+        public FaxServiceFixture()
+        {
+            int port = FreePort();
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FaxService.exe");
             service = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port) { UseShellExecute = false });
             for (int i = 0; i < 100; i++)
@@ -47,6 +55,51 @@ namespace FaxSendUtility.Tests
 
     public class ServiceTests : IClassFixture<FaxServiceFixture>
     {
+        // Runs call while a timer on this thread closes the message boxes that it shows.
+        static void ClosingMessageBoxes(Action call)
+        {
+            using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                timer.Tick += (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().ToArray()) box.Close(); };
+                timer.Start();
+                call();
+            }
+        }
+
+        // Runs call with the setting pointed at a loopback server that answers each request with
+        // status 500.
+        static void WithFailingServer(string setting, string scheme, Action call)
+        {
+            object url = Properties.Settings.Default[setting];
+            int port = FaxServiceFixture.FreePort();
+            var server = new HttpListener();
+            server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            server.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context = server.GetContext();
+                        context.Response.StatusCode = 500;
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception) { }
+            }).Start();
+            Properties.Settings.Default[setting] = scheme + "127.0.0.1:" + port + "/";
+            try
+            {
+                ClosingMessageBoxes(call);
+            }
+            finally
+            {
+                Properties.Settings.Default[setting] = url;
+                server.Close();
+            }
+        }
+
         [Fact]
         public void SignInListsFaxboxesAndWrongPasswordGivesReason()
         {
@@ -59,6 +112,8 @@ namespace FaxSendUtility.Tests
             var refused = new ObrirenApi("anna", "wrong", false, false);
             Assert.False(refused.IsOnline());
             Assert.Equal("Wrong user name or password", refused.LastError);
+
+            WithFailingServer("FaxApiUrl", "", () => Assert.False(new ObrirenApi("anna", "secret", false, false).IsOnline()));
         }
 
         [Fact]
@@ -103,7 +158,9 @@ namespace FaxSendUtility.Tests
             api.logout();
             Assert.True(indapass.logout());
 
-            Assert.False(new IndapassApi().authenticate("bela", "wrong"));
+            ClosingMessageBoxes(() => Assert.False(new IndapassApi().authenticate("bela", "wrong")));
+            ClosingMessageBoxes(() => Assert.True(new IndapassApi().authenticate("cili", "j\"e&l+s%z\\ó")));
+            WithFailingServer("IndapassUrl", "http://", () => Assert.False(new IndapassApi().authenticate("bela", "titok")));
         }
     }
 }
