@@ -159,7 +159,9 @@ namespace FaxSendUtility
 
                 reqState.request = webRequest;
 
-                webRequest.BeginGetResponse(new AsyncCallback(RespCallback), reqState);
+                // Begun on a pool thread: under Mono, begun on a UI thread, its work may wait for
+                // that thread, which blocks below.
+                ThreadPool.QueueUserWorkItem(state => webRequest.BeginGetResponse(new AsyncCallback(RespCallback), reqState));
 
                 // Blocks the calling thread until RespCallback has stored the response.
                 reqState.allDone.WaitOne();
