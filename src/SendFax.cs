@@ -114,7 +114,9 @@ namespace FaxSendUtility
             credForm.Password = Config.ConvertToUnsecureString(Program.cfg.Password);
             credForm.savePassword = Program.cfg.SavePassword;
             credForm.secureConnection = Program.cfg.SecureConnection;
-            if (credForm.ShowDialog() == DialogResult.Cancel)
+            DialogResult result = credForm.ShowDialog();
+            credForm.Dispose();
+            if (result == DialogResult.Cancel)
                 return;
 
             Program.cfg.Language = credForm.Language;
@@ -218,7 +220,7 @@ namespace FaxSendUtility
             // Reset must come before Start; otherwise the new thread could see the stop signal
             // left from the previous send and quit at once.
             senderStop.Reset();
-            faxSenderThread.Start();
+            faxSenderThread.Start(new string[] { (string)this.faxboxesCmb.SelectedItem, this.faxNumberTxt.Text });
         }
 
         private void saveFaxBtn_Click(object sender, EventArgs e)
@@ -234,7 +236,7 @@ namespace FaxSendUtility
             // route to saving. Returning true keeps the key from reaching the focused control.
             if (keyData == (Keys.S | Keys.Shift | Keys.Control))
             {
-                if (this.saveFaxDlg.ShowDialog() == DialogResult.OK)
+                if (Program.faxDoc != null && this.saveFaxDlg.ShowDialog() == DialogResult.OK)
                 {
                     Program.faxDoc.SaveAs(saveFaxDlg.FileName);
                 }
@@ -246,29 +248,38 @@ namespace FaxSendUtility
 
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
-            // Ends the session before exit: under Mono the finalizer's logout request at shutdown
-            // never returns, and the program would not end.
+            // Stops a sender still polling and waits for it, running its calls to this window, which
+            // would fail once the window is gone. Then ends the session before exit: under Mono the
+            // finalizer's logout request at shutdown never returns, and the program would not end.
+            senderStop.Set();
+            while (faxSenderThread != null && !faxSenderThread.Join(10))
+                Application.DoEvents();
             if (faxApi.IsOnline())
                 faxApi.logout();
             base.OnFormClosing(e);
         }
 
         /// <summary>
-        /// Runs on its own thread, started by sendBtn_Click. Status text goes through ShowMessage,
-        /// which marshals to the UI thread.
+        /// Runs on its own thread, started by sendBtn_Click with the faxbox and the fax number read
+        /// on the UI thread. Status text goes through ShowMessage, which marshals to the UI thread,
+        /// and so do the controls enabled again at the end.
         /// </summary>
         private void faxSender(Object param = null)
         {
+            String[] destination = (String[])param;
             String transferId = null;
             ShowMessage(Babel.Msg("val_sending"));
 
-            if (!faxApi.validate((string)this.faxboxesCmb.SelectedItem, faxNumberTxt.Text, Program.faxDoc.pageCount))
+            if (!faxApi.validate(destination[0], destination[1], Program.faxDoc.pageCount))
             {
                 ShowMessage(String.Format(Babel.Msg("val_sending_failed"), Environment.NewLine, faxApi.LastError), -1);
-                this.sendBtn.Enabled = true;
-                this.faxboxesCmb.Enabled = true;
-                this.faxNumberTxt.Enabled = true;
-                this.settingsBtn.Enabled = true;
+                Invoke((MethodInvoker)delegate
+                {
+                    this.sendBtn.Enabled = true;
+                    this.faxboxesCmb.Enabled = true;
+                    this.faxNumberTxt.Enabled = true;
+                    this.settingsBtn.Enabled = true;
+                });
                 return;
             }
 
@@ -277,15 +288,18 @@ namespace FaxSendUtility
             // Leaves the validation message on screen for 800 ms before the upload starts.
             Thread.Sleep(800);
 
-            transferId = faxApi.send((string)this.faxboxesCmb.SelectedItem, this.faxNumberTxt.Text, Program.faxDoc);
+            transferId = faxApi.send(destination[0], destination[1], Program.faxDoc);
 
             if (transferId == null)
             {
                 ShowMessage(String.Format(Babel.Msg("upload_failed"), Environment.NewLine, faxApi.LastError), -1);
-                this.sendBtn.Enabled = true;
-                this.faxboxesCmb.Enabled = true;
-                this.faxNumberTxt.Enabled = true;
-                this.settingsBtn.Enabled = true;
+                Invoke((MethodInvoker)delegate
+                {
+                    this.sendBtn.Enabled = true;
+                    this.faxboxesCmb.Enabled = true;
+                    this.faxNumberTxt.Enabled = true;
+                    this.settingsBtn.Enabled = true;
+                });
                 return;
             }
 
@@ -338,10 +352,13 @@ namespace FaxSendUtility
             }
             catch { }
 
-            this.sendBtn.Enabled = true;
-            this.faxboxesCmb.Enabled = true;
-            this.faxNumberTxt.Enabled = true;
-            this.settingsBtn.Enabled = true;
+            Invoke((MethodInvoker)delegate
+            {
+                this.sendBtn.Enabled = true;
+                this.faxboxesCmb.Enabled = true;
+                this.faxNumberTxt.Enabled = true;
+                this.settingsBtn.Enabled = true;
+            });
         }
 
         private void faxNumberTxt_KeyPress(object sender, KeyPressEventArgs e)

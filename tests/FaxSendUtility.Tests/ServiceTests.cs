@@ -145,6 +145,43 @@ namespace FaxSendUtility.Tests
         }
 
         [Fact]
+        public void SendFromTheMainWindowShowsTheStatusAndEnablesTheFormAgain()
+        {
+            Program.cfg.Username = "anna";
+            Program.cfg.Password = Config.ConvertToSecureString("secret");
+            Program.cfg.SavePassword = true;
+            Program.cfg.SecureConnection = false;
+            Program.faxDoc = new FaxDocument();
+            Program.faxDoc.AppendPage(new Bitmap(40, 30));
+            Program.faxDoc.FlushPages();
+            Control.CheckForIllegalCrossThreadCalls = true;
+            try
+            {
+                using (var form = new SendFax())
+                {
+                    form.Show();
+                    form.Controls["faxNumberTxt"].Text = "+3619876543";
+                    ((Button)form.Controls["sendBtn"]).PerformClick();
+                    Assert.False(form.Controls["faxNumberTxt"].Enabled);
+                    for (int i = 0; i < 100 && !form.Controls["sendBtn"].Enabled; i++)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(100);
+                    }
+                    Assert.Equal(string.Format(Babel.Msg("sending_done"), Environment.NewLine, "1 page(s) to +3619876543"), form.Controls["messageLbl"].Text);
+                    Assert.True(form.Controls["faxNumberTxt"].Enabled && form.Controls["settingsBtn"].Enabled);
+                    form.Close();
+                }
+            }
+            finally
+            {
+                Control.CheckForIllegalCrossThreadCalls = false;
+                Program.cfg.SavePassword = false;
+                Program.faxDoc = null;
+            }
+        }
+
+        [Fact]
         public void ThirdPartySignInGivesTokenForTheFaxService()
         {
             var indapass = new IndapassApi();
