@@ -54,8 +54,8 @@ namespace FaxSendUtility
 
         public bool AppendPage(ref System.IO.MemoryStream bitmapStream)
         {
-            System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(bitmapStream);
-            return AppendPage(bitmap);
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(bitmapStream))
+                return AppendPage(bitmap);
         }
 
 

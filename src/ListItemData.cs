@@ -18,7 +18,7 @@ namespace FaxSendUtility
 		}
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (ItemData != null) ? ItemData.GetHashCode() : 0;
         }
         public override bool Equals(object obj)
         {
@@ -26,7 +26,7 @@ namespace FaxSendUtility
                 return true;
             ListItemData ldata = obj as ListItemData;
             if (ldata != null)
-                return ItemData == ldata.ItemData;
+                return Object.Equals(ItemData, ldata.ItemData);
             String ldata2 = obj as string;
             if (ldata2 != null)
                 return ((String)ItemData) == ldata2;
