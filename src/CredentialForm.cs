@@ -66,8 +66,8 @@ namespace FaxSendUtility
 
             cmbLanguage.Items.Clear();
 
-            foreach (KeyValuePair<string, string> e0 in Babel.get().langList)
-                cmbLanguage.Items.Add(new ListItemData(e0.Value, e0.Key));
+            foreach (KeyValuePair<string, string> language in Babel.get().langList)
+                cmbLanguage.Items.Add(new ListItemData(language.Value, language.Key));
 
             // If no item matches currentLang, IndexOf returns -1 and no language is selected. OK
             // then yields "hu".

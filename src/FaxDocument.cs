@@ -214,7 +214,7 @@ namespace FaxSendUtility
 
         public static Bitmap ConvertTo1Bit(System.Drawing.Bitmap input)
         {
-            byte[] threshLevel = {
+            byte[] bitMasks = {
         0x80, 0x40, 0x20, 0x10,
         0x08, 0x04, 0x02, 0x01
     };
@@ -268,7 +268,7 @@ namespace FaxSendUtility
                         {
                             // Byte x/8 holds pixel x, with the leftmost pixel in the high bit. A
                             // set bit picks palette entry 1, white in the default 1bpp palette.
-                            pixels[x / 8] |= threshLevel[x % 8];
+                            pixels[x / 8] |= bitMasks[x % 8];
                         }
                         // The error is the distance from the chosen level. A value of 10 shows
                         // white (32), leaving -22 to spread over neighbours that are not yet

@@ -27,9 +27,9 @@ namespace FaxSendUtility
             ListItemData ldata = obj as ListItemData;
             if (ldata != null)
                 return Object.Equals(ItemData, ldata.ItemData);
-            String ldata2 = obj as string;
-            if (ldata2 != null)
-                return ((String)ItemData) == ldata2;
+            String text = obj as string;
+            if (text != null)
+                return ((String)ItemData) == text;
             return false;
         }
 	}

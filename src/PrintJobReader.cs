@@ -41,7 +41,7 @@ namespace FaxSendUtility
             PrintJobReader jobReader = param as PrintJobReader;
             byte[] hBuf = new byte[8];
             byte[] buffer = new byte[1024];
-            FxSectionHeader shrd = new FxSectionHeader();
+            FxSectionHeader header = new FxSectionHeader();
             int r;
 
             try
@@ -54,12 +54,12 @@ namespace FaxSendUtility
                 {
                     Thread.Sleep(100);
                 }
-                shrd.page = 0; shrd.version = 0; shrd.length = 0;
+                header.page = 0; header.version = 0; header.length = 0;
                 while ((r = jobReader.fdPipe.Read(hBuf, 0, 8)) == 8)
                 {
                     for (int i = 0; i < 8; i++)
-                        shrd.Bytes[i] = hBuf[i];
-                    UInt32 sectlen = shrd.length;
+                        header.Bytes[i] = hBuf[i];
+                    UInt32 sectlen = header.length;
                     jobReader.pf.SetVal(0);
                     jobReader.pf.SetMaxVal((int)(sectlen / 1024) + 1);
                     jobReader.pf.SetComment(String.Format(Babel.Lbl("proc_page"), jobReader.fax.pageCount + 1));
