@@ -63,7 +63,7 @@ namespace FaxSendUtility
             try
             {
                 jsonResp = JObject.Parse(json);
-            } catch(Exception ex)
+            } catch(Exception)
             {                
                 return null;
             }
@@ -177,7 +177,7 @@ namespace FaxSendUtility
 
                     respData = memStr.ToArray();
                 }
-             } catch (Exception ex) // No connection to server
+             } catch (Exception) // No connection to server
             {
                 MessageBox.Show(Babel.Msg("conn_err"), "Indapass error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return (new byte[0]);

@@ -17,7 +17,7 @@ namespace FaxSendUtility
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
-            Babel babel = Babel.get(cfg.Language);
+            Babel.get(cfg.Language);
 
             ProgressForm pf = new ProgressForm();
             // The handle makes the reader's calls to pf go through Invoke, so they run on this thread.
