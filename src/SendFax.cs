@@ -260,6 +260,17 @@ namespace FaxSendUtility
         }
 
         /// <summary>
+        /// Enables the controls that sendBtn_Click disabled. The sender calls it through Invoke.
+        /// </summary>
+        private void EnableSendControls()
+        {
+            this.sendBtn.Enabled = true;
+            this.faxboxesCmb.Enabled = true;
+            this.faxNumberTxt.Enabled = true;
+            this.settingsBtn.Enabled = true;
+        }
+
+        /// <summary>
         /// Runs on its own thread, started by sendBtn_Click with the faxbox and the fax number read
         /// on the UI thread. Status text goes through ShowMessage, which marshals to the UI thread,
         /// and so do the controls enabled again at the end.
@@ -273,13 +284,7 @@ namespace FaxSendUtility
             if (!faxApi.validate(destination[0], destination[1], Program.faxDoc.pageCount))
             {
                 ShowMessage(String.Format(Babel.Msg("val_sending_failed"), Environment.NewLine, faxApi.LastError), -1);
-                Invoke((MethodInvoker)delegate
-                {
-                    this.sendBtn.Enabled = true;
-                    this.faxboxesCmb.Enabled = true;
-                    this.faxNumberTxt.Enabled = true;
-                    this.settingsBtn.Enabled = true;
-                });
+                Invoke((MethodInvoker)EnableSendControls);
                 return;
             }
 
@@ -293,13 +298,7 @@ namespace FaxSendUtility
             if (transferId == null)
             {
                 ShowMessage(String.Format(Babel.Msg("upload_failed"), Environment.NewLine, faxApi.LastError), -1);
-                Invoke((MethodInvoker)delegate
-                {
-                    this.sendBtn.Enabled = true;
-                    this.faxboxesCmb.Enabled = true;
-                    this.faxNumberTxt.Enabled = true;
-                    this.settingsBtn.Enabled = true;
-                });
+                Invoke((MethodInvoker)EnableSendControls);
                 return;
             }
 
@@ -352,13 +351,7 @@ namespace FaxSendUtility
             }
             catch { }
 
-            Invoke((MethodInvoker)delegate
-            {
-                this.sendBtn.Enabled = true;
-                this.faxboxesCmb.Enabled = true;
-                this.faxNumberTxt.Enabled = true;
-                this.settingsBtn.Enabled = true;
-            });
+            Invoke((MethodInvoker)EnableSendControls);
         }
 
         private void faxNumberTxt_KeyPress(object sender, KeyPressEventArgs e)
